@@ -1,0 +1,4 @@
+namespace ZensaLix.Application.DTOs;
+
+/// <summary>Represents a single tag entry on a license server (name + display color).</summary>
+public sealed record ServerTagDto(string Name, string Color = "indigo");

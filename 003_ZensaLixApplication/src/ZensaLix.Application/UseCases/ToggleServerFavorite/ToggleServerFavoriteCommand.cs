@@ -1,0 +1,3 @@
+namespace ZensaLix.Application.UseCases.ToggleServerFavorite;
+
+public sealed record ToggleServerFavoriteCommand(Guid ServerId);

@@ -1,0 +1,135 @@
+using System.Text.Json.Serialization;
+using ZensaLix.Application.Configuration;
+using ZensaLix.Application.Contracts;
+using ZensaLix.Application.DTOs;
+using ZensaLix.Application.Services;
+using ZensaLix.Application.UseCases.AdHocCheck;
+using ZensaLix.Application.UseCases.CheckLicense;
+
+namespace ZensaLix.Desktop.Bridge;
+
+public sealed record BridgeRequest(
+    string Id,
+    string Action,
+    string? PayloadJson = null);
+
+public sealed record BridgeResponse(
+    string Id,
+    bool Success,
+    string? DataJson = null,
+    string? ErrorCode = null,
+    string? ErrorMessage = null);
+
+public sealed record CheckServerPayload(
+    string? Target = null,
+    string? ServerId = null);
+
+public sealed record AdHocCheckPayload(string AdbTarget);
+
+public sealed record ToggleFavoritePayload(
+    string DisplayName,
+    string AdbTarget);
+
+public sealed record ImportConfigPayload(
+    string Content,
+    string Mode 
+);
+
+public sealed record ValidateBinaryPathPayload(
+    string ConfiguredPath);
+
+public sealed record SaveBinaryPathPayload(
+    string ConfiguredPath);
+
+public sealed record SetTimeoutPayload(
+    int TimeoutSeconds);
+
+public sealed record SaveSettingsPayload(
+    string ConfiguredPath,
+    int TimeoutSeconds);
+
+public sealed record AddServerPayload(
+    string DisplayName,
+    string AdbTarget,
+    string? Notes,
+    bool IsFavorite,
+    IReadOnlyList<string>? Tags = null);
+
+public sealed record DeleteServerPayload(
+    string ServerId);
+
+public sealed record UpdateServerPayload(
+    string ServerId,
+    string DisplayName,
+    string AdbTarget,
+    string? Notes,
+    bool IsFavorite,
+    IReadOnlyList<string>? Tags = null);
+
+public sealed record AppInfoDto(
+    string AppName,
+    string Version,
+    string Runtime,
+    string Os,
+    string Arch);
+
+[JsonSourceGenerationOptions(
+    WriteIndented = false,
+    DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+    PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase)]
+[JsonSerializable(typeof(BridgeRequest))]
+[JsonSerializable(typeof(BridgeResponse))]
+[JsonSerializable(typeof(LicenseCheckResponseDto))]
+[JsonSerializable(typeof(IReadOnlyList<LicenseCheckResponseDto>))]
+[JsonSerializable(typeof(DesktopServerItemDto))]
+[JsonSerializable(typeof(IReadOnlyList<DesktopServerItemDto>))]
+[JsonSerializable(typeof(ServerTagDto))]
+[JsonSerializable(typeof(IReadOnlyList<ServerTagDto>))]
+[JsonSerializable(typeof(BinaryValidationResult))]
+[JsonSerializable(typeof(BinaryResolutionResult))]
+[JsonSerializable(typeof(RunnerOptions))]
+[JsonSerializable(typeof(ConfigImportReport))]
+[JsonSerializable(typeof(CheckServerPayload))]
+[JsonSerializable(typeof(AdHocCheckPayload))]
+[JsonSerializable(typeof(AdHocCheckResponseDto))]
+[JsonSerializable(typeof(AdHocUsageDto))]
+[JsonSerializable(typeof(ToggleFavoritePayload))]
+[JsonSerializable(typeof(ImportConfigPayload))]
+[JsonSerializable(typeof(ValidateBinaryPathPayload))]
+[JsonSerializable(typeof(SaveBinaryPathPayload))]
+[JsonSerializable(typeof(SetTimeoutPayload))]
+[JsonSerializable(typeof(SaveSettingsPayload))]
+[JsonSerializable(typeof(AddServerPayload))]
+[JsonSerializable(typeof(DeleteServerPayload))]
+[JsonSerializable(typeof(UpdateServerPayload))]
+[JsonSerializable(typeof(AppInfoDto))]
+[JsonSerializable(typeof(GetAuditLogsPayload))]
+[JsonSerializable(typeof(AuditLogItemDto))]
+[JsonSerializable(typeof(PagedAuditLogsDto))]
+[JsonSerializable(typeof(IReadOnlyList<AuditLogItemDto>))]
+[JsonSerializable(typeof(OpenFolderPayload))]
+[JsonSerializable(typeof(UpdateStatusDto))]
+[JsonSerializable(typeof(ApplyUpdatePayload))]
+[JsonSerializable(typeof(LicenseStatusDto))]
+[JsonSerializable(typeof(ActivateLicensePayload))]
+[JsonSerializable(typeof(ExportTerminalLogPayload))]
+[JsonSerializable(typeof(TagCatalogItemDto))]
+[JsonSerializable(typeof(IReadOnlyList<TagCatalogItemDto>))]
+[JsonSerializable(typeof(UpsertTagPayload))]
+[JsonSerializable(typeof(RenameTagPayload))]
+[JsonSerializable(typeof(UpdateTagColorPayload))]
+[JsonSerializable(typeof(DeleteTagPayload))]
+[JsonSerializable(typeof(string))]
+public sealed partial class DesktopBridgeJsonContext : JsonSerializerContext
+{
+}
+
+public sealed record OpenFolderPayload(string ConfiguredPath);
+
+public sealed record UpdateStatusDto(
+    bool UpdateAvailable,
+    bool IsMandatory,
+    string? LatestVersion);
+
+public sealed record ApplyUpdatePayload(
+    string? InstallerPath = null);
