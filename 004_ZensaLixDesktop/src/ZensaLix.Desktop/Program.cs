@@ -10,6 +10,8 @@ using ZensaLix.Infrastructure.Persistence;
 using ZensaLix.Infrastructure.Runners;
 using ZensaLix.Infrastructure.Services;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using ZensaLix.Infrastructure.Logging;
 using ZensaLix.Application.Services;
 using ZensaLix.Application.UseCases.AddServer;
 using ZensaLix.Application.UseCases.DeleteServer;
@@ -34,7 +36,12 @@ internal static class Program
         var services = new ServiceCollection();
 
         ConfigureServices(services);
+        services.AddSingleton<MainWindow>();
         using var provider = services.BuildServiceProvider();
+
+        GlobalExceptionHandler.Register(
+            provider.GetRequiredService<RollingFileLoggerProvider>(),
+            provider.GetRequiredService<ILoggerFactory>().CreateLogger("ZensaLix.Desktop"));
 
         var initializer = provider.GetRequiredService<IDatabaseInitializer>();
         initializer.InitializeAsync().GetAwaiter().GetResult();
@@ -47,7 +54,7 @@ internal static class Program
         System.Windows.Forms.Application.Run(mainWindow);
     }
 
-    private static void ConfigureServices(IServiceCollection services)
+    internal static void ConfigureServices(IServiceCollection services)
     {
         var dataDir = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
@@ -56,6 +63,11 @@ internal static class Program
 
         var dbPath = Path.Combine(dataDir, "zensalix.db");
         var connectionString = $"Data Source={dbPath};";
+
+        // 0. Rolling file logs
+        var loggerProvider = new RollingFileLoggerProvider();
+        services.AddSingleton(loggerProvider);
+        services.AddLogging(logging => logging.AddProvider(loggerProvider));
 
         // 1. Database Persistence
         services.AddSingleton<IDatabaseInitializer>(_ => new SqliteDatabaseInitializer(connectionString));
@@ -111,7 +123,6 @@ internal static class Program
 
         // 4. Bridge + App Host
         services.AddSingleton<IDesktopBridgeDispatcher, DesktopBridgeDispatcher>();
-        services.AddSingleton<MainWindow>();
     }
 
     private static void LoadPersistentSettings(RunnerOptions runnerOptions)

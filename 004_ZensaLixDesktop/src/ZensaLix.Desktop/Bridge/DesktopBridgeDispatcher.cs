@@ -210,11 +210,11 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
 
         var command = new CheckLicenseCommand(
             ServerId: serverId,
-            AdHocTarget: adHocTarget,
-            VendorOverride: null,
+            Target: adHocTarget,
+            Vendor: null,
             TimeoutOverride: null,
-            LmutilOverride: _runnerOptions.ConfiguredLmutilPath,
-            ForceRefresh: false);
+            LmutilPathOverride: _runnerOptions.ConfiguredLmutilPath,
+            IsAdHoc: false);
             
         var result = await _checkLicenseUseCase.ExecuteAsync(command, cancellationToken);
 
@@ -291,7 +291,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
             : $"Batch check executed for {servers.Count} servers ({dtoList.Count} succeeded).";
 
         await _auditService.LogActionAsync(
-            ActivityActionKind.CheckServer,
+            ActivityActionKind.ManualCheckExecuted,
             message,
             "All Servers",
             true,
@@ -335,7 +335,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         }
 
         await _auditService.LogActionAsync(
-            ActivityActionKind.ImportConfig,
+            ActivityActionKind.ConfigImported,
             $"Imported configuration ({result.Value.SuccessfullyImported} servers imported, {result.Value.DuplicatesIgnored} duplicates skipped).",
             "Config.txt",
             true,
@@ -373,7 +373,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         }
 
         await _auditService.LogActionAsync(
-            ActivityActionKind.ExportConfig,
+            ActivityActionKind.ConfigExported,
             $"Exported configuration to '{fileName}'.",
             fullPath,
             true,
@@ -398,10 +398,10 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         var asmVersion = typeof(DesktopBridgeDispatcher).Assembly.GetName().Version?.ToString(3) ?? "1.1.0";
         var info = new AppInfoDto(
             AppVersion: asmVersion,
-            FrameworkDescription: RuntimeInformation.FrameworkDescription,
-            OsDescription: RuntimeInformation.OSDescription,
+            DotNetVersion: RuntimeInformation.FrameworkDescription,
+            OsVersion: RuntimeInformation.OSDescription,
             Architecture: RuntimeInformation.ProcessArchitecture.ToString(),
-            DbPath: appDataPath);
+            DatabasePath: appDataPath);
 
         var json = JsonSerializer.Serialize(info, DesktopBridgeJsonContext.Default.AppInfoDto);
         return BridgeResponse.Ok(request.Id, json);
@@ -426,7 +426,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         SavePersistentSettings();
 
         await _auditService.LogActionAsync(
-            ActivityActionKind.UpdateSettings,
+            ActivityActionKind.TimeoutSettingsChanged,
             "Updated lmutil binary path.",
             payload.Path,
             true,
@@ -459,7 +459,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         SavePersistentSettings();
 
         await _auditService.LogActionAsync(
-            ActivityActionKind.UpdateSettings,
+            ActivityActionKind.TimeoutSettingsChanged,
             $"Saved global settings. DefaultTimeout: {payload.DefaultTimeoutSeconds}s, TimeoutEnabled: {payload.EnableTimeout}.",
             payload.LmutilPath,
             true,
@@ -514,7 +514,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         }
 
         await _auditService.LogActionAsync(
-            ActivityActionKind.ModifyServer,
+            ActivityActionKind.ServerUpdated,
             $"Set custom timeout of {payload.Seconds}s for server '{server.DisplayName}'.",
             server.Target.ToString(),
             true,

@@ -1,5 +1,3 @@
-using ZensaLix.Application.Options;
-using ZensaLix.Application.Scanning;
 using System.Text.Json;
 
 namespace ZensaLix.Desktop.Bridge;

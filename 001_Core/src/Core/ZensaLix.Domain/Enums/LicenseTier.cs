@@ -18,5 +18,10 @@ public enum LicenseTier
     /// <summary>
     /// Enterprise tier with the full feature set.
     /// </summary>
-    Enterprise = 2
+    Enterprise = 2,
+
+    /// <summary>
+    /// Time-limited evaluation tier without on-demand checks.
+    /// </summary>
+    Trial = 3
 }

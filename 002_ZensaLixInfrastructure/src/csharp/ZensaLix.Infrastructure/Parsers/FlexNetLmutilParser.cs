@@ -72,10 +72,10 @@ public sealed partial class FlexNetLmutilParser : ILicenseOutputParser
         if (output.TimedOut)
         {
             var snapshot = new ParsedServerSnapshot(
-                status: ServerHealthStatus.Offline,
-                version: null,
-                features: Array.Empty<LicenseFeature>(),
-                diagnosis: "Process timed out");
+                Status: ServerHealthStatus.Offline,
+                ServerVersion: null,
+                Features: Array.Empty<LicenseFeature>(),
+                RawErrorDiagnosis: "Process timed out");
             return Result<ParsedServerSnapshot>.Success(snapshot);
         }
 
@@ -98,7 +98,7 @@ public sealed partial class FlexNetLmutilParser : ILicenseOutputParser
         if (LostQuorumRegex().IsMatch(text))
         {
             diagnosis = "Lost quorum";
-            return ServerHealthStatus.Degraded;
+            return ServerHealthStatus.Warning;
         }
 
         bool hasServerUp = ServerUpRegex().IsMatch(text);
@@ -107,7 +107,7 @@ public sealed partial class FlexNetLmutilParser : ILicenseOutputParser
         if (hasServerUp && hasVendorDown)
         {
             diagnosis = "Vendor daemon down";
-            return ServerHealthStatus.Degraded;
+            return ServerHealthStatus.Warning;
         }
 
         if (OfflineSignalRegex().IsMatch(text))
@@ -117,7 +117,7 @@ public sealed partial class FlexNetLmutilParser : ILicenseOutputParser
 
         if (hasServerUp)
         {
-            return ServerHealthStatus.Open;
+            return ServerHealthStatus.Online;
         }
 
         if (exitCode != 0)
@@ -184,7 +184,7 @@ public sealed partial class FlexNetLmutilParser : ILicenseOutputParser
                 version: incrementData?.Version,
                 vendorDaemon: incrementData?.VendorDaemon,
                 expirationDate: incrementData?.ExpirationDate,
-                borrowedTokens: Math.Min(totalBorrowedTokens, inUseCount),
+                borrowedLicenses: Math.Min(totalBorrowedTokens, inUseCount),
                 isPermanent: incrementData?.IsPermanent ?? false);
 
             if (result.IsSuccess)
@@ -207,7 +207,7 @@ public sealed partial class FlexNetLmutilParser : ILicenseOutputParser
                     version: incrementData.Version,
                     vendorDaemon: incrementData.VendorDaemon,
                     expirationDate: incrementData.ExpirationDate,
-                    borrowedTokens: 0,
+                    borrowedLicenses: 0,
                     isPermanent: incrementData.IsPermanent);
 
                 if (result.IsSuccess)

@@ -114,7 +114,7 @@ public sealed class AddServerUseCase(
             id,
             target,
             command.DisplayName.Trim(),
-            LicenseVendor.FlexLm,
+            LicenseVendor.FlexNet,
             string.IsNullOrWhiteSpace(command.Scope) ? null : command.Scope.Trim(),
             timeout,
             null, // ExpiresAt
@@ -141,7 +141,7 @@ public sealed class AddServerUseCase(
 
         // 7. Traçabilité (Audit)
         await auditService.LogActionAsync(
-            ActivityActionKind.Check,
+            ActivityActionKind.ServerCreated,
             $"Server '{server.DisplayName}' created ({server.Target}).",
             server.Target.ToString(),
             true,

@@ -69,7 +69,7 @@ public sealed class CheckLicenseUseCase : ICheckLicenseUseCase
         else if (command.Target.HasValue && !command.Target.Value.IsEmpty)
         {
             target = command.Target.Value;
-            vendor = command.Vendor ?? LicenseVendor.FlexeraFlexLm; // Default to Flexera unless stated otherwise
+            vendor = command.Vendor ?? LicenseVendor.FlexNet; // Default to Flexera unless stated otherwise
         }
         else
         {
@@ -77,7 +77,7 @@ public sealed class CheckLicenseUseCase : ICheckLicenseUseCase
                 Error.Failure("CheckLicense.InvalidInput", "ServerId or valid Target must be provided for license check."));
         }
 
-        var auditAction = command.IsAdHoc ? ZensaLix.Domain.Enums.ActivityActionKind.AdHocCheck : ZensaLix.Domain.Enums.ActivityActionKind.ServerCheck;
+        var auditAction = command.IsAdHoc ? ZensaLix.Domain.Enums.ActivityActionKind.AdHocCheckExecuted : ZensaLix.Domain.Enums.ActivityActionKind.ManualCheckExecuted;
 
         // -----------------------------------------------------------------
         // Step 2: Validate tenant quota limits (if registered server)
@@ -104,7 +104,7 @@ public sealed class CheckLicenseUseCase : ICheckLicenseUseCase
         // -----------------------------------------------------------------
         // Step 3: Check binary availability for 'lmutil' (if FlexLM vendor)
         // -----------------------------------------------------------------
-        if (_binaryLocator != null && vendor == ZensaLix.Domain.Enums.LicenseVendor.FlexeraFlexLm)
+        if (_binaryLocator != null && vendor == ZensaLix.Domain.Enums.LicenseVendor.FlexNet)
         {
             var binaryResolution = _binaryLocator.LocateBinary(command.LmutilPathOverride ?? _options.ConfiguredLmutilPath);
             if (!binaryResolution.Found)
@@ -127,7 +127,7 @@ public sealed class CheckLicenseUseCase : ICheckLicenseUseCase
         }
 
         // Execute vendor daemon query
-        var timeout = command.TimeoutOverride ?? server?.CustomTimeout ?? _options.DefaultTimeout;
+        var timeout = command.TimeoutOverride ?? server?.CustomTimeout ?? _options.EffectiveTimeout;
         var runner = _runnerFactory.GetRunner(vendor);
         var rawOutput = await runner.RunAsync(target, timeout, cancellationToken);
 

@@ -70,7 +70,7 @@ public sealed class ActivateLicenseUseCase : IActivateLicenseUseCase
 
         var cert = verifyResult.Value;
         await _auditService.LogActionAsync(
-            ActivityActionKind.LicenseActivated,
+            ActivityActionKind.AppLicenseActivated,
             $"Commercial license activated for {cert.CustomerName} ({cert.Tier})",
             cancellationToken: cancellationToken);
 

@@ -73,32 +73,32 @@ public sealed class GetLicenseStatusUseCase : IGetLicenseStatusUseCase
 
         return new LicenseStatusDto(
             CurrentHwid: hwid.Value,
-            Tier: cert.Tier.ToString(),
-            RawTier: (int)cert.Tier,
-            IsActive: true,
+            TierName: cert.Tier.ToString(),
+            Tier: (int)cert.Tier,
+            IsCommercial: true,
             IsValid: true,
             CustomerName: cert.CustomerName,
             CustomerEmail: cert.CustomerEmail,
             ExpiresAt: cert.ExpiresAt,
-            DaysUntilExpiration: daysUntilExpiration,
+            DaysRemaining: daysUntilExpiration,
             MaxServersAllowed: cert.MaxServers,
-            CurrentServerCount: serverCount);
+            CurrentServersCount: serverCount);
     }
 
     private static LicenseStatusDto CreateCommunityDto(string hwid, int serverCount, string? validationError = null)
     {
         return new LicenseStatusDto(
             CurrentHwid: hwid,
-            Tier: "Community Edition",
-            RawTier: (int)LicenseTier.Community,
-            IsActive: false,
+            TierName: "Community Edition",
+            Tier: (int)LicenseTier.Community,
+            IsCommercial: false,
             IsValid: validationError == null,
             CustomerName: null,
             CustomerEmail: null,
             ExpiresAt: null,
-            DaysUntilExpiration: null,
+            DaysRemaining: null,
             MaxServersAllowed: CommunityMaxServers,
-            CurrentServerCount: serverCount,
+            CurrentServersCount: serverCount,
             ValidationError: validationError);
     }
 }

@@ -37,7 +37,7 @@ public sealed class RemoveLicenseUseCase : IRemoveLicenseUseCase
         }
 
         await _auditService.LogActionAsync(
-            ActivityActionKind.LicenseRemoved,
+            ActivityActionKind.AppLicenseRemoved,
             "Commercial license removed, reverted to Community Edition",
             cancellationToken: cancellationToken);
 

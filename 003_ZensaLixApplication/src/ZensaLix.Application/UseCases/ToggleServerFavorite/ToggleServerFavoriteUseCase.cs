@@ -27,7 +27,7 @@ public sealed class ToggleServerFavoriteUseCase : IToggleServerFavoriteUseCase
         if (result.IsSuccess && result.Value)
         {
             await _auditService.LogActionAsync(
-                ActivityActionKind.ServerModified, 
+                ActivityActionKind.ServerUpdated, 
                 $"Toggled favorite for server '{command.ServerId}'.", 
                 command.ServerId.ToString(), 
                 true, 

@@ -112,7 +112,7 @@ public sealed class UpdateServerUseCase : IUpdateServerUseCase
             return Result<LicenseServer>.Failure(upsertResult.Error);
         }
 
-        await _auditService.LogActionAsync(ActivityActionKind.ServerModified, $"Server '{updated.DisplayName}' updated.", updated.Target.ToString(), true, null, cancellationToken);
+        await _auditService.LogActionAsync(ActivityActionKind.ServerUpdated, $"Server '{updated.DisplayName}' updated.", updated.Target.ToString(), true, null, cancellationToken);
 
         return Result<LicenseServer>.Success(updated);
     }

@@ -69,12 +69,12 @@ public sealed class AdHocCheckUseCase : IAdHocCheckUseCase
         }
 
         // 4. Record successful execution
-        if (checkResult.Value.Status == ServerHealthStatus.Healthy)
+        if (checkResult.Value.Status == ServerHealthStatus.Online)
         {
             await _quotaService.RecordSuccessAsync(cancellationToken);
         }
 
-        await LogAsync($"Quick Check executed for target '{target}'. Result: {checkResult.Value.Status}", target, checkResult.Value.Status == ServerHealthStatus.Healthy, cancellationToken);
+        await LogAsync($"Quick Check executed for target '{target}'. Result: {checkResult.Value.Status}", target, checkResult.Value.Status == ServerHealthStatus.Online, cancellationToken);
 
         // Refresh usage state
         var refreshedUsage = await _quotaService.GetUsageAsync(cancellationToken);
@@ -91,7 +91,7 @@ public sealed class AdHocCheckUseCase : IAdHocCheckUseCase
         }
 
         await _auditService.LogActionAsync(
-            ActivityActionKind.AdHocCheckRun,
+            ActivityActionKind.AdHocCheckExecuted,
             description,
             target.ToString(),
             succeeded,
