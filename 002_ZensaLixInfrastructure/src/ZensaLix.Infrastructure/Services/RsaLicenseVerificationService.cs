@@ -21,25 +21,21 @@ public sealed class RsaLicenseVerificationService : ILicenseVerificationService
     /// <inheritdoc />
     public Result<LicenseCertificate> VerifyLicenseText(string licenseText, HardwareFingerprint currentHwid, DateTimeOffset utcNow, DateTimeOffset? lastVerifiedUtc = null)
     {
-        var parts = (licenseText ?? string.Empty).Trim().Split('.');
-        byte[] payloadBytes;
-        byte[] signature;
-        LicensePayloadDto? payload;
+        var parts = licenseText.Trim().Split('.');
+        LicensePayloadDto? payload = null;
+        byte[] payloadBytes = [], signature = [];
         try
         {
-            if (parts.Length != 2)
+            if (parts.Length == 2)
             {
-                throw new FormatException();
+                payloadBytes = Convert.FromBase64String(parts[0]);
+                signature = Convert.FromBase64String(parts[1]);
+                payload = JsonSerializer.Deserialize(payloadBytes, ZensaLixJsonSerializerContext.Default.LicensePayloadDto);
             }
-
-            payloadBytes = Convert.FromBase64String(parts[0]);
-            signature = Convert.FromBase64String(parts[1]);
-            payload = JsonSerializer.Deserialize(payloadBytes, ZensaLixJsonSerializerContext.Default.LicensePayloadDto);
         }
         catch (Exception ex) when (ex is FormatException or JsonException)
         {
             payload = null;
-            payloadBytes = signature = [];
         }
 
         if (payload is null || signature.Length == 0)
