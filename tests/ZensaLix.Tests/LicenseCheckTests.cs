@@ -75,6 +75,21 @@ public sealed class LicenseCheckTests
     }
 
     [Fact]
+    public async Task CheckServer_TimesOutUnderTheGlobalTimeout_AndNotWhenItIsDisabled()
+    {
+        using var app = new ComposedApp();
+        WriteLicenseFile(app);
+
+        await app.OkAsync("saveGlobalSettings", new { defaultTimeoutSeconds = 0, enableTimeout = true });
+        var timedOut = await app.OkAsync("checkServer", new { target = "27000@lic01" });
+        Assert.True(timedOut.GetProperty("timedOut").GetBoolean());
+        Assert.Equal((int)ServerHealthStatus.Offline, timedOut.GetProperty("status").GetInt32());
+
+        await app.OkAsync("saveGlobalSettings", new { defaultTimeoutSeconds = 0, enableTimeout = false });
+        Assert.Equal((int)ServerHealthStatus.Online, (await app.OkAsync("checkServer", new { target = "27000@lic01" })).GetProperty("status").GetInt32());
+    }
+
+    [Fact]
     public async Task CheckAllServers_AnswersOncePerActiveServer()
     {
         using var app = new ComposedApp();
