@@ -76,9 +76,9 @@ internal sealed class ComposedApp : IDisposable
         return response.ErrorCode;
     }
 
-    public async Task<JsonElement> AddServerAsync(string name, string host, int port = 27000)
+    public async Task<JsonElement> AddServerAsync(string name, string host)
     {
-        return await OkAsync("addServer", new { displayName = name, host, port });
+        return await OkAsync("addServer", new { displayName = name, host, port = 27000 });
     }
 
     public void Dispose()
