@@ -146,5 +146,6 @@ public sealed class LicenseCheckTests
         Assert.Equal(0, usage.GetProperty("checksUsed").GetInt32());
         Assert.Equal(0, usage.GetProperty("maxChecksAllowed").GetInt32());
         Assert.False(usage.GetProperty("canExecuteAdHoc").GetBoolean());
+        Assert.Equal("Community Edition", usage.GetProperty("tierName").GetString());
     }
 }

@@ -18,7 +18,7 @@ public sealed class AdHocQuotaService(
             status.MaxServersAllowed);
 
         var usedToday = await usageRepository.GetSuccessCountAsync(CurrentDay(), cancellationToken);
-        var tierLabel = status.Tier.ToString();
+        var tierLabel = status.TierName;
         var isUnlimited = dailyLimit is null;
 
         return new(
