@@ -1,4 +1,5 @@
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using ZensaLix.Domain.Enums;
 
 namespace ZensaLix.Tests;
@@ -111,5 +112,25 @@ public sealed class AppJobsTests
         var malformed = await app.Get<ZensaLix.Desktop.Bridge.IDesktopBridgeDispatcher>()
             .DispatchAsync(new ZensaLix.Desktop.Bridge.BridgeRequest("9", "addServer", "{not json"));
         Assert.Equal("Desktop.MalformedPayload", malformed.ErrorCode);
+    }
+
+    [Fact]
+    public async Task WebUi_IsBuiltBesideTheProgram_AndEachOfItsActionsIsAnswered()
+    {
+        using var app = new ComposedApp();
+        Environment.SetEnvironmentVariable("ZENSALIX_UPDATE_URL", "http://127.0.0.1:9/version.json");
+
+        var page = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "wwwroot", "index.html"));
+        var actionsJson = Regex.Match(page, "<script type=\"application/json\" id=\"actions\">(.*?)</script>", RegexOptions.Singleline).Groups[1].Value;
+        using var actions = JsonDocument.Parse(actionsJson);
+
+        Assert.NotEmpty(actions.RootElement.EnumerateObject());
+        foreach (var action in actions.RootElement.EnumerateObject())
+        {
+            var payloadJson = action.Value.ValueKind == JsonValueKind.Null ? null : action.Value.GetRawText();
+            var response = await app.Get<ZensaLix.Desktop.Bridge.IDesktopBridgeDispatcher>()
+                .DispatchAsync(new ZensaLix.Desktop.Bridge.BridgeRequest(action.Name, action.Name, payloadJson));
+            Assert.True(response.ErrorCode is not ("Desktop.UnknownAction" or "Desktop.MalformedPayload"), $"{action.Name}: {response.ErrorCode}");
+        }
     }
 }
