@@ -83,6 +83,7 @@ public sealed class AppJobsTests
 
         var meshing = (await app.OkAsync("getTagCatalog")).EnumerateArray().Single(t => t.GetProperty("name").GetString() == "Meshing");
         Assert.Equal("amber", meshing.GetProperty("color").GetString());
+        Assert.Equal("amber", (await app.OkAsync("upsertTag", new { name = "Meshing" })).GetProperty("color").GetString());
 
         await app.OkAsync("deleteTag", new { name = "Meshing" });
         Assert.Equal("Tag.NotFound", await app.FailAsync("deleteTag", new { name = "Meshing" }));

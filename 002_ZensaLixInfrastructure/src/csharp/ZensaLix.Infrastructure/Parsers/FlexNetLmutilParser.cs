@@ -277,7 +277,7 @@ public sealed partial class FlexNetLmutilParser : ILicenseOutputParser
         {
             var name = group.Key;
             var totalLicenses = group.Sum(r => r.LicenseCount);
-            var version = group.Select(r => r.Version).OrderByDescending(v => v, StringComparer.OrdinalIgnoreCase).FirstOrDefault() ?? group.Last().Version;
+            var version = group.Select(r => r.Version).OrderByDescending(v => decimal.TryParse(v, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var number) ? number : (decimal?)null).ThenByDescending(v => v, StringComparer.OrdinalIgnoreCase).FirstOrDefault() ?? group.Last().Version;
             var vendorDaemon = group.FirstOrDefault(r => !string.IsNullOrEmpty(r.VendorDaemon))?.VendorDaemon;
 
             var validExpirations = group.Where(r => r.ExpirationDate.HasValue).Select(r => r.ExpirationDate!.Value).ToList();
@@ -437,7 +437,7 @@ public sealed partial class FlexNetLmutilParser : ILicenseOutputParser
         }
 
         var year = referenceNow.Year;
-        if (month == 12 && referenceNow.Month == 1)
+        if (month > referenceNow.Month)
         {
             year -= 1;
         }

@@ -46,7 +46,7 @@ public sealed class RenameTagUseCase : IRenameTagUseCase
             return Result<bool>.Failure(Error.Failure("Tag.NameTooLong", "Tag name cannot exceed 30 characters."));
         }
 
-        if (string.Equals(oldName, newName, StringComparison.OrdinalIgnoreCase))
+        if (string.Equals(oldName, newName, StringComparison.Ordinal))
         {
             return Result<bool>.Success(true);
         }

@@ -91,7 +91,7 @@ public sealed class UpsertTagUseCase : IUpsertTagUseCase
         else
         {
             // Check if color needs updating
-            if (!string.Equals(existing.Color, color, StringComparison.OrdinalIgnoreCase))
+            if (!string.IsNullOrWhiteSpace(command.Color) && !string.Equals(existing.Color, color, StringComparison.OrdinalIgnoreCase))
             {
                 var updateResult = existing.UpdateColor(color, now);
                 if (updateResult.IsFailure)
