@@ -26,10 +26,10 @@ public sealed class MainWindow : Form
 
         // Icône de barre de titre/tâches : cherchée à côté de l'.exe.
         var exeDir = AppDomain.CurrentDomain.BaseDirectory;
-        var rootDir = Path.Combine(exeDir, "app.ico");
-        if (File.Exists(rootDir))
+        var iconPath = Path.Combine(exeDir, "app.ico");
+        if (File.Exists(iconPath))
         {
-            try { Icon = new System.Drawing.Icon(rootDir); } catch { /* asset optionnel : ignore en silence */ }
+            try { Icon = new System.Drawing.Icon(iconPath); } catch { /* asset optionnel : ignore en silence */ }
         }
 
         InitializeComponent();

@@ -393,7 +393,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
 
     private BridgeResponse HandleGetAppInfo(BridgeRequest request)
     {
-        string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZensaLix", "zensalix.db");
+        string databasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZensaLix", "zensalix.db");
 
         var asmVersion = typeof(DesktopBridgeDispatcher).Assembly.GetName().Version?.ToString(3) ?? "1.1.0";
         var info = new AppInfoDto(
@@ -401,7 +401,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
             DotNetVersion: RuntimeInformation.FrameworkDescription,
             OsVersion: RuntimeInformation.OSDescription,
             Architecture: RuntimeInformation.ProcessArchitecture.ToString(),
-            DatabasePath: appDataPath);
+            DatabasePath: databasePath);
 
         var json = JsonSerializer.Serialize(info, DesktopBridgeJsonContext.Default.AppInfoDto);
         return BridgeResponse.Ok(request.Id, json);

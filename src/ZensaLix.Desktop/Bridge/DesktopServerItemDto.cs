@@ -3,7 +3,7 @@ using ZensaLix.Domain.Enums;
 
 namespace ZensaLix.Desktop.Bridge;
 
-/// <summary>Shaped view of a ServerRecord with the last-known health status
+/// <summary>Shaped view of a LicenseServer with the last-known health status
 /// joined in, for the desktop UI's list/detail panels.</summary>
 public sealed record DesktopServerItemDto(
     Guid Id,

@@ -155,10 +155,10 @@ CREATE TABLE IF NOT EXISTS tag_catalog (
         string now = DateTimeOffset.UtcNow.ToString("O");
         foreach (KeyValuePair<string, string> entry in TagColorCalculator.GetCuratedSuggestions())
         {
-            (string id, string color) = entry;
+            (string name, string color) = entry;
             using SqliteCommand cmd = connection.CreateCommand();
             cmd.CommandText = "INSERT OR IGNORE INTO tag_catalog (name, color, created_at, updated_at) VALUES ($name, $color, $created_at, $updated_at);";
-            cmd.Parameters.AddWithValue("$name", id);
+            cmd.Parameters.AddWithValue("$name", name);
             cmd.Parameters.AddWithValue("$color", color);
             cmd.Parameters.AddWithValue("$created_at", now);
             cmd.Parameters.AddWithValue("$updated_at", now);

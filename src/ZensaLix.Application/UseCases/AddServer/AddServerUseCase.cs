@@ -117,7 +117,7 @@ public sealed class AddServerUseCase(
             LicenseVendor.FlexNet,
             string.IsNullOrWhiteSpace(command.Scope) ? null : command.Scope.Trim(),
             timeout,
-            null, // ExpiresAt
+            null, // CreatedAtUtc
             command.Aliases,
             tags);
 
