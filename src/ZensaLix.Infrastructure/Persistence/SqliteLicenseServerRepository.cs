@@ -107,7 +107,7 @@ public sealed class SqliteLicenseServerRepository : ILicenseServerRepository
         {
             await command.ExecuteNonQueryAsync(cancellationToken);
         }
-        catch (SqliteException ex) when (ex.SqliteErrorCode == 19) // SQLITE_CONSTRAINT: uq_servers_target
+        catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT) // uq_servers_target
         {
             return Result<bool>.Failure(Error.Conflict("Server.AlreadyExists", $"A server is already registered at '{server.Target}'."));
         }

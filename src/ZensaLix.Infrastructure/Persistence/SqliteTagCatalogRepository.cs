@@ -4,6 +4,7 @@ using Microsoft.Data.Sqlite;
 using ZensaLix.Domain.Common;
 using ZensaLix.Domain.Entities;
 using ZensaLix.Domain.Repositories;
+using ZensaLix.Domain.ValueObjects;
 
 namespace ZensaLix.Infrastructure.Persistence;
 
@@ -368,7 +369,7 @@ public sealed class SqliteTagCatalogRepository : ITagCatalogRepository
 
                     if (!string.IsNullOrWhiteSpace(name))
                     {
-                        list.Add(new TagDto(name.Trim(), color?.Trim().ToLowerInvariant() ?? "indigo"));
+                        list.Add(new TagDto(name.Trim(), color?.Trim().ToLowerInvariant() ?? ServerTag.DefaultColor));
                     }
                 }
             }

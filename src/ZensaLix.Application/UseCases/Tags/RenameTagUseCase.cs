@@ -41,7 +41,7 @@ public sealed class RenameTagUseCase : IRenameTagUseCase
         var oldName = command.OldName.Trim();
         var newName = command.NewName.Trim();
 
-        if (newName.Length > 30)
+        if (newName.Length > TagCatalogItem.MaxNameLength)
         {
             return Result<bool>.Failure(Error.Failure("Tag.NameTooLong", "Tag name cannot exceed 30 characters."));
         }

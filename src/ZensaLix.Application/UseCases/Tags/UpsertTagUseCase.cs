@@ -41,7 +41,7 @@ public sealed class UpsertTagUseCase : IUpsertTagUseCase
         }
 
         var trimmedName = command.Name.Trim();
-        if (trimmedName.Length > 30)
+        if (trimmedName.Length > TagCatalogItem.MaxNameLength)
         {
             return Result<TagCatalogItemDto>.Failure(Error.Failure("Tag.NameTooLong", "Tag name cannot exceed 30 characters."));
         }
