@@ -118,7 +118,7 @@ internal static class Program
         services.AddSingleton<IAdHocCheckUseCase, AdHocCheckUseCase>();
 
         // Auto-updater
-        services.AddSingleton<System.Net.Http.HttpClient>();
+        services.AddSingleton<HttpClient>();
         services.AddSingleton<IAutoUpdaterService, AutoUpdaterService>();
 
         // 4. Bridge + App Host

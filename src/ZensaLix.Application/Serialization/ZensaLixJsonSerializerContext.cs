@@ -1,5 +1,6 @@
 using System.Text.Json.Serialization;
 using ZensaLix.Application.Contracts;
+using ZensaLix.Application.UseCases.CheckLicense;
 
 namespace ZensaLix.Application.Serialization;
 
@@ -11,9 +12,9 @@ namespace ZensaLix.Application.Serialization;
     WriteIndented = false,
     DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
     PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase)]
-[JsonSerializable(typeof(ZensaLix.Application.UseCases.CheckLicense.LicenseCheckResponseDto))]
-[JsonSerializable(typeof(ZensaLix.Application.UseCases.CheckLicense.LicenseFeatureDto))]
-[JsonSerializable(typeof(ZensaLix.Application.UseCases.CheckLicense.ActiveSessionDto))]
+[JsonSerializable(typeof(LicenseCheckResponseDto))]
+[JsonSerializable(typeof(LicenseFeatureDto))]
+[JsonSerializable(typeof(ActiveSessionDto))]
 [JsonSerializable(typeof(bool))]
 [JsonSerializable(typeof(RemoteVersionInfo))]
 [JsonSerializable(typeof(LicensePayloadDto))]

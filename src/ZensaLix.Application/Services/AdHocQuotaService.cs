@@ -18,7 +18,6 @@ public sealed class AdHocQuotaService(
             status.MaxServersAllowed);
 
         var usedToday = await usageRepository.GetSuccessCountAsync(CurrentDay(), cancellationToken);
-        var tierLabel = status.TierName;
         var isUnlimited = dailyLimit is null;
 
         return new(
@@ -27,7 +26,7 @@ public sealed class AdHocQuotaService(
             dailyLimit ?? 0,
             isUnlimited,
             isUnlimited || dailyLimit > usedToday,
-            tierLabel);
+            status.TierName);
     }
 
     public async Task RecordSuccessAsync(CancellationToken cancellationToken = default)

@@ -1,4 +1,5 @@
 using ZensaLix.Domain.Common;
+using ZensaLix.Domain.ValueObjects;
 
 namespace ZensaLix.Application.Services;
 
@@ -16,5 +17,5 @@ public interface IServerQuotaService
     /// Validates whether a check against a server (even persisted or ad-hoc) is permitted under current quotas.
     /// If persisted servers exceed the limit, checks revert to pure ad-hoc assessments.
     /// </summary>
-    Task<Result<bool>> ValidateServerCheckAllowedAsync(Guid? serverId, ZensaLix.Domain.ValueObjects.ServerTarget? target, CancellationToken cancellationToken = default);
+    Task<Result<bool>> ValidateServerCheckAllowedAsync(Guid? serverId, ServerTarget? target, CancellationToken cancellationToken = default);
 }

@@ -1,12 +1,16 @@
 using System.Text.Json;
+using System.Text.Json.Serialization.Metadata;
 using ZensaLix.Application.Configuration;
 using ZensaLix.Application.Contracts;
 using ZensaLix.Application.DTOs;
+using ZensaLix.Application.UseCases.AdHocCheck;
 using ZensaLix.Application.UseCases.AddServer;
 using ZensaLix.Application.UseCases.CheckLicense;
 using ZensaLix.Application.UseCases.DeleteServer;
+using ZensaLix.Application.UseCases.License;
 using ZensaLix.Application.UseCases.ToggleServerFavorite;
 using ZensaLix.Application.UseCases.UpdateServer;
+using ZensaLix.Domain.Entities;
 using ZensaLix.Domain.Enums;
 using ZensaLix.Domain.Repositories;
 using ZensaLix.Domain.ValueObjects;
@@ -32,11 +36,11 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
     private readonly IUserActivityLogRepository _auditRepository;
     private readonly RunnerOptions _runnerOptions;
     private readonly IAutoUpdaterService _autoUpdaterService;
-    private readonly ZensaLix.Application.UseCases.License.IGetLicenseStatusUseCase _getLicenseStatusUseCase;
-    private readonly ZensaLix.Application.UseCases.License.IActivateLicenseUseCase _activateLicenseUseCase;
-    private readonly ZensaLix.Application.UseCases.License.IRemoveLicenseUseCase _removeLicenseUseCase;
+    private readonly IGetLicenseStatusUseCase _getLicenseStatusUseCase;
+    private readonly IActivateLicenseUseCase _activateLicenseUseCase;
+    private readonly IRemoveLicenseUseCase _removeLicenseUseCase;
     private readonly IServerQuotaService _quotaService;
-    private readonly ZensaLix.Application.UseCases.AdHocCheck.IAdHocCheckUseCase _adHocCheckUseCase;
+    private readonly IAdHocCheckUseCase _adHocCheckUseCase;
     private readonly IAdHocQuotaService _adHocQuotaService;
     private readonly IGetTagCatalogUseCase _getTagCatalogUseCase;
     private readonly IUpsertTagUseCase _upsertTagUseCase;
@@ -58,11 +62,11 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         IUserActivityLogRepository auditRepository,
         RunnerOptions runnerOptions,
         IAutoUpdaterService autoUpdaterService = null!,
-        ZensaLix.Application.UseCases.License.IGetLicenseStatusUseCase getLicenseStatusUseCase = null!,
-        ZensaLix.Application.UseCases.License.IActivateLicenseUseCase activateLicenseUseCase = null!,
-        ZensaLix.Application.UseCases.License.IRemoveLicenseUseCase removeLicenseUseCase = null!,
+        IGetLicenseStatusUseCase getLicenseStatusUseCase = null!,
+        IActivateLicenseUseCase activateLicenseUseCase = null!,
+        IRemoveLicenseUseCase removeLicenseUseCase = null!,
         IServerQuotaService quotaService = null!,
-        ZensaLix.Application.UseCases.AdHocCheck.IAdHocCheckUseCase adHocCheckUseCase = null!,
+        IAdHocCheckUseCase adHocCheckUseCase = null!,
         IAdHocQuotaService adHocQuotaService = null!,
         IGetTagCatalogUseCase getTagCatalogUseCase = null!,
         IUpsertTagUseCase upsertTagUseCase = null!,
@@ -82,18 +86,18 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         _auditService = auditService;
         _auditRepository = auditRepository;
         _runnerOptions = runnerOptions;
-        _autoUpdaterService = autoUpdaterService!;
-        _getLicenseStatusUseCase = getLicenseStatusUseCase!;
-        _activateLicenseUseCase = activateLicenseUseCase!;
-        _removeLicenseUseCase = removeLicenseUseCase!;
-        _quotaService = quotaService!;
-        _adHocCheckUseCase = adHocCheckUseCase!;
-        _adHocQuotaService = adHocQuotaService!;
-        _getTagCatalogUseCase = getTagCatalogUseCase!;
-        _upsertTagUseCase = upsertTagUseCase!;
-        _renameTagUseCase = renameTagUseCase!;
-        _updateTagColorUseCase = updateTagColorUseCase!;
-        _deleteTagUseCase = deleteTagUseCase!;
+        _autoUpdaterService = autoUpdaterService;
+        _getLicenseStatusUseCase = getLicenseStatusUseCase;
+        _activateLicenseUseCase = activateLicenseUseCase;
+        _removeLicenseUseCase = removeLicenseUseCase;
+        _quotaService = quotaService;
+        _adHocCheckUseCase = adHocCheckUseCase;
+        _adHocQuotaService = adHocQuotaService;
+        _getTagCatalogUseCase = getTagCatalogUseCase;
+        _upsertTagUseCase = upsertTagUseCase;
+        _renameTagUseCase = renameTagUseCase;
+        _updateTagColorUseCase = updateTagColorUseCase;
+        _deleteTagUseCase = deleteTagUseCase;
     }
 
     public async Task<BridgeResponse> DispatchAsync(BridgeRequest request, CancellationToken cancellationToken = default)
@@ -235,7 +239,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         }
 
         var payload = DeserializePayload(request, DesktopBridgeJsonContext.Default.AdHocCheckPayload);
-        var command = new ZensaLix.Application.UseCases.AdHocCheck.AdHocCheckCommand(
+        var command = new AdHocCheckCommand(
             payload.Host,
             payload.Port,
             _runnerOptions.ConfiguredLmutilPath);
@@ -267,7 +271,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
     {
         var servers = await _serverRepository.GetAllAsync(cancellationToken);
 
-        IReadOnlyList<ZensaLix.Domain.Entities.LicenseServer> eligibleServers = servers;
+        IReadOnlyList<LicenseServer> eligibleServers = servers;
         int pausedCount = 0;
 
         if (_quotaService is not null)
@@ -719,7 +723,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
                     Arguments = $"/select,\"{fullPath}\"",
                     UseShellExecute = true
                 };
-                System.Diagnostics.Process.Start(psi);
+                Process.Start(psi);
             }
             else if (Directory.Exists(fullPath))
             {
@@ -729,7 +733,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
                     Arguments = $"\"{fullPath}\"",
                     UseShellExecute = true
                 };
-                System.Diagnostics.Process.Start(psi);
+                Process.Start(psi);
             }
             else
             {
@@ -807,7 +811,7 @@ public sealed class DesktopBridgeDispatcher : IDesktopBridgeDispatcher
         return BridgeResponse.Ok(request.Id, "true");
     }
 
-    private static T DeserializePayload<T>(BridgeRequest request, System.Text.Json.Serialization.Metadata.JsonTypeInfo<T> jsonTypeInfo)
+    private static T DeserializePayload<T>(BridgeRequest request, JsonTypeInfo<T> jsonTypeInfo)
     {
         if (string.IsNullOrWhiteSpace(request.PayloadJson))
         {

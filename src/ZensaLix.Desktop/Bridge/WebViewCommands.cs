@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ZensaLix.Application.DTOs;
 
 namespace ZensaLix.Desktop.Bridge;
 
@@ -17,7 +18,7 @@ public sealed record AddServerPayload(
     int? CustomTimeoutSeconds = null,
     bool IsFavorite = false,
     IReadOnlyList<string>? Aliases = null,
-    IReadOnlyList<ZensaLix.Application.DTOs.ServerTagDto>? Tags = null);
+    IReadOnlyList<ServerTagDto>? Tags = null);
 public sealed record DeleteServerPayload(string ServerId);
 public sealed record UpdateServerPayload(
     string ServerId,
@@ -27,5 +28,5 @@ public sealed record UpdateServerPayload(
     string? Scope = null,
     int? CustomTimeoutSeconds = null,
     IReadOnlyList<string>? Aliases = null,
-    IReadOnlyList<ZensaLix.Application.DTOs.ServerTagDto>? Tags = null);
+    IReadOnlyList<ServerTagDto>? Tags = null);
 public sealed record ExportTerminalLogPayload(string ServerName, string RawOutput);

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft.Data.Sqlite;
 using ZensaLix.Domain.Services;
 
@@ -176,13 +177,13 @@ CREATE TABLE IF NOT EXISTS tag_catalog (
                 {
                     try
                     {
-                        using System.Text.Json.JsonDocument doc = System.Text.Json.JsonDocument.Parse(json);
-                        if (doc.RootElement.ValueKind == System.Text.Json.JsonValueKind.Array)
+                        using JsonDocument doc = JsonDocument.Parse(json);
+                        if (doc.RootElement.ValueKind == JsonValueKind.Array)
                         {
-                            foreach (System.Text.Json.JsonElement el in doc.RootElement.EnumerateArray())
+                            foreach (JsonElement el in doc.RootElement.EnumerateArray())
                             {
-                                string? name = el.TryGetProperty("name", out System.Text.Json.JsonElement n) ? n.GetString() : null;
-                                string? color = el.TryGetProperty("color", out System.Text.Json.JsonElement c) ? c.GetString() : null;
+                                string? name = el.TryGetProperty("name", out JsonElement n) ? n.GetString() : null;
+                                string? color = el.TryGetProperty("color", out JsonElement c) ? c.GetString() : null;
                                 if (!string.IsNullOrWhiteSpace(name))
                                 {
                                     string finalColor = !string.IsNullOrWhiteSpace(color) ? color! : TagColorCalculator.ComputeDeterministicColor(name);

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Globalization;
+using System.Text.Json;
 using Microsoft.Data.Sqlite;
 using ZensaLix.Domain.Common;
 using ZensaLix.Domain.Entities;
@@ -350,8 +351,8 @@ public sealed class SqliteTagCatalogRepository : ITagCatalogRepository
 
         try
         {
-            using var doc = System.Text.Json.JsonDocument.Parse(json);
-            if (doc.RootElement.ValueKind == System.Text.Json.JsonValueKind.Array)
+            using var doc = JsonDocument.Parse(json);
+            if (doc.RootElement.ValueKind == JsonValueKind.Array)
             {
                 foreach (var element in doc.RootElement.EnumerateArray())
                 {
@@ -384,7 +385,7 @@ public sealed class SqliteTagCatalogRepository : ITagCatalogRepository
     private static string SerializeTags(List<TagDto> tags)
     {
         using var stream = new MemoryStream();
-        using var writer = new System.Text.Json.Utf8JsonWriter(stream);
+        using var writer = new Utf8JsonWriter(stream);
 
         writer.WriteStartArray();
         foreach (var tag in tags)

@@ -3,7 +3,9 @@ using System.Text;
 using ZensaLix.Application.Services;
 using ZensaLix.Domain.Common;
 using ZensaLix.Domain.Entities;
+using ZensaLix.Domain.Enums;
 using ZensaLix.Domain.Repositories;
+using ZensaLix.Domain.ValueObjects;
 using Microsoft.Extensions.Logging;
 
 namespace ZensaLix.Infrastructure.Services;
@@ -104,7 +106,7 @@ public sealed class ConfigFileService : IConfigFileService
                     }
                 }
 
-                var targetResult = ZensaLix.Domain.ValueObjects.ServerTarget.Parse(targetStr);
+                var targetResult = ServerTarget.Parse(targetStr);
                 if (targetResult.IsFailure)
                 {
                     errors.Add(new ConfigLineError(lineNumber, line, targetResult.Error.Message));
@@ -130,7 +132,7 @@ public sealed class ConfigFileService : IConfigFileService
                     id: Guid.NewGuid(),
                     target: target,
                     displayName: displayName,
-                    vendor: ZensaLix.Domain.Enums.LicenseVendor.FlexNet,
+                    vendor: LicenseVendor.FlexNet,
                     scope: scope);
 
                 if (createResult.IsFailure)

@@ -3,7 +3,9 @@ using ZensaLix.Application.Configuration;
 using ZensaLix.Application.Contracts;
 using ZensaLix.Application.Services;
 using ZensaLix.Domain.Common;
+using ZensaLix.Domain.Entities;
 using ZensaLix.Domain.Repositories;
+using ZensaLix.Domain.ValueObjects;
 
 namespace ZensaLix.Application.UseCases.CheckLicense;
 
@@ -19,7 +21,7 @@ public sealed class CheckLicenseUseCase : ICheckLicenseUseCase
     private readonly ILicenseBinaryLocator? _binaryLocator;
     private readonly IActivityAuditService? _auditService;
     private readonly IServerQuotaService? _quotaService;
-    private readonly ZensaLix.Application.Configuration.RunnerOptions _options;
+    private readonly RunnerOptions _options;
     private readonly TimeProvider _timeProvider;
 
     public CheckLicenseUseCase(
@@ -50,9 +52,9 @@ public sealed class CheckLicenseUseCase : ICheckLicenseUseCase
         // -----------------------------------------------------------------
         // Step 1: Resolve configured persisted server or construct ad-hoc profile
         // -----------------------------------------------------------------
-        ZensaLix.Domain.Entities.LicenseServer? server = null;
-        ZensaLix.Domain.ValueObjects.ServerTarget target;
-        ZensaLix.Domain.Enums.LicenseVendor vendor;
+        LicenseServer? server = null;
+        ServerTarget target;
+        LicenseVendor vendor;
 
         if (command.ServerId.HasValue)
         {
@@ -77,7 +79,7 @@ public sealed class CheckLicenseUseCase : ICheckLicenseUseCase
                 Error.Failure("CheckLicense.InvalidInput", "ServerId or valid Target must be provided for license check."));
         }
 
-        var auditAction = command.IsAdHoc ? ZensaLix.Domain.Enums.ActivityActionKind.AdHocCheckExecuted : ZensaLix.Domain.Enums.ActivityActionKind.ManualCheckExecuted;
+        var auditAction = command.IsAdHoc ? ActivityActionKind.AdHocCheckExecuted : ActivityActionKind.ManualCheckExecuted;
 
         // -----------------------------------------------------------------
         // Step 2: Validate tenant quota limits (if registered server)
@@ -104,7 +106,7 @@ public sealed class CheckLicenseUseCase : ICheckLicenseUseCase
         // -----------------------------------------------------------------
         // Step 3: Check binary availability for 'lmutil' (if FlexLM vendor)
         // -----------------------------------------------------------------
-        if (_binaryLocator != null && vendor == ZensaLix.Domain.Enums.LicenseVendor.FlexNet)
+        if (_binaryLocator != null && vendor == LicenseVendor.FlexNet)
         {
             var binaryResolution = _binaryLocator.LocateBinary(command.LmutilPathOverride ?? _options.ConfiguredLmutilPath);
             if (!binaryResolution.Found)
